@@ -1,0 +1,7 @@
+namespace GroundSchool
+{
+	public interface IStacksUpdatedReceiver
+	{
+		void StacksUpdated();
+	}
+}

@@ -1,0 +1,7 @@
+namespace GroundSchool
+{
+	public interface IViewUpdateReceiver
+	{
+		void ViewUpdated();
+	}
+}
