@@ -1,0 +1,39 @@
+using System.Collections.Generic;
+using System.Linq;
+using GroundSchool.Core.QuestionFilter;
+
+namespace GroundSchool.Core.DataModels
+{
+    public class Chapter
+    {
+        public int Id { get; set; }
+
+        public int Number { get; set; }
+
+        public string Name { get; set; }
+
+        /// <summary>The count of questions the list was made for.</summary>
+        public int QuestionCount { get; set; }
+
+        /// <summary>The chapters of the session's test, counting the questions that pass the stack and image options.</summary>
+        public static List<Chapter> ListBySelectedOptions() => Count(Question.Filter(CriteriesHelper.GetCriteriaList(false, true)));
+
+        public static IEnumerable<int> GetIdsForSelectedOptions() => ListBySelectedOptions().Where(c => c.QuestionCount > 0).Select(c => c.Id);
+
+        public static List<Chapter> GetList(int[] ids) => All().Where(c => ids.Contains(c.Id)).ToList();
+
+        /// <summary>The chapters with questions in the session's test.</summary>
+        public static IEnumerable<Chapter> ChaptersContainingQuestions() => Count(Question.Filter(new List<ICriteria>())).Where(c => c.QuestionCount > 0);
+
+        static List<Chapter> Count(Question[] pool)
+        {
+            var test = Question.Load(SessionManager.Current.TestId);
+            var chapters = All().Where(c => test.Any(q => q.ChapterId == c.Id)).ToList();
+            chapters.ForEach(c => c.QuestionCount = pool.Count(q => q.ChapterId == c.Id));
+            return chapters;
+        }
+
+        static List<Chapter> All() => DataManager.QueryContent("SELECT id, number, name FROM chapter ORDER BY number",
+            r => new Chapter { Id = r.Int(0), Number = r.Int(1), Name = r.Str(2) });
+    }
+}

@@ -1,0 +1,56 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Billing;
+using Newtonsoft.Json;
+
+namespace GroundSchool.Core.DataModels
+{
+    public class Group
+    {
+        public int Id { get; set; }
+
+        public string Name { get; set; }
+
+        public string Abbreviation { get; set; }
+
+        public string Title { get; set; }
+
+        public bool AudioFree { get; set; }
+
+        public bool IsInstalled => ContentInstaller.InstalledVersion(this) > 0;
+
+        public bool IsUpToDate { get; set; }
+
+        public bool HasAudioAccess => AudioFree || BillingService.IsPurchased("audio-" + Abbreviation);
+
+        [JsonIgnore]
+        public string Folder => Path.Combine(ApplicationData.Instance.DataFolder, Abbreviation);
+
+        [JsonIgnore]
+        public string UserDbName => Path.Combine(Folder, "user.db");
+
+        [JsonIgnore]
+        public string ContentDbName => Path.Combine(Folder, "content.db");
+
+        /// <summary>Where the figures and audio files of the content are downloaded.</summary>
+        [JsonIgnore]
+        public string FilesFolder => Path.Combine(Folder, "files");
+
+        public static List<Group> GetList() => Db.Query(DataManager.AppDb, "SELECT id, name, abbreviation, title, audio_free FROM groups ORDER BY id",
+            r => new Group { Id = r.Int(0), Name = r.Str(1), Abbreviation = r.Str(2), Title = r.Str(3), AudioFree = r.Int(4) != 0 });
+
+        public static IEnumerable<Group> GetList(int[] ids) => GetList().Where(g => ids.Contains(g.Id));
+
+        public static Group GetById(int id) => GetList().FirstOrDefault(g => g.Id == id);
+
+        /// <summary>The unlocked groups: none until the unlock part answers per group (no valid unlock code exists here).</summary>
+        public static int[] GetActivatedIds() => new int[0];
+
+        public static int[] GetInstalledIds() => GetList().Where(g => g.IsInstalled).Select(g => g.Id).ToArray();
+
+        public static int[] GetActivatedAndInstalledIds() => GetActivatedIds().Intersect(GetInstalledIds()).ToArray();
+
+        public static int[] GetAllIds() => GetList().Select(g => g.Id).ToArray();
+    }
+}

@@ -1,0 +1,12 @@
+namespace GroundSchool.Core
+{
+    public static partial class StudyStatus
+    {
+        public enum ShareVariant
+        {
+            Ask,
+            Share,
+            Never
+        }
+    }
+}

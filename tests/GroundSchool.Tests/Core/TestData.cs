@@ -1,0 +1,56 @@
+using System;
+using System.IO;
+using GroundSchool.Core;
+using GroundSchool.Core.DataModels;
+using TinyIoC;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GroundSchool.Tests.Core
+{
+    public class TestApplicationData : ApplicationData
+    {
+        public override string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "gs-tests", Guid.NewGuid().ToString("N"));
+
+        public override string AssetsFolder => Path.Combine(TestData.OutputFolder, "Assets");
+
+        public override string GroupAbbreviation => Group;
+
+        public string Group { get; set; } = "PVT";
+
+        public override string FamilyName => "FAA";
+
+        public override string ServerUrl => "http://localhost:5080/";
+    }
+
+    /// <summary>Points ApplicationData at a new temporary folder and installs the sample content.</summary>
+    public static class TestData
+    {
+        public static string OutputFolder => AppDomain.CurrentDomain.BaseDirectory;
+
+        public static TestApplicationData Start(bool install = true)
+        {
+            var data = new TestApplicationData();
+            TinyIoCContainer.Current.Register(typeof(ApplicationData), data);
+            data.ResetMemoization();
+            DataManager.Connect();
+            if (install)
+            {
+                foreach (var group in Group.GetList())
+                    Install(group, 1);
+            }
+            SessionManager.LoadDefault();
+            return data;
+        }
+
+        public static void Install(Group group, int version, bool replace = true)
+        {
+            var folder = Path.Combine(OutputFolder, "content", group.Abbreviation);
+            ContentInstaller.Install(group, File.ReadAllText(Path.Combine(folder, $"v{version}.sql")), version, replace);
+            Directory.CreateDirectory(group.FilesFolder);
+            foreach (var file in Directory.GetFiles(Path.Combine(folder, "files")))
+                File.Copy(file, Path.Combine(group.FilesFolder, Path.GetFileName(file)), true);
+        }
+    }
+}
