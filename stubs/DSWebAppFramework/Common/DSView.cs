@@ -1,4 +1,5 @@
 // Stand-in for the maker's UI framework (DSWebAppFramework): the base of every view, the C# side of a page.
+using System;
 using System.IO;
 using System.Threading;
 
@@ -50,13 +51,13 @@ namespace DSWebAppFramework.Common
             Controller.ShowDialog(title, message, null, null, -1, buttonText);
         }
 
-        protected void ShowConfirmationDialog(string title, string message, System.Action<int> callback, params string[] buttons)
+        protected void ShowConfirmationDialog(string title, string message, Action<int> callback, params string[] buttons)
         {
             Controller.ShowDialog(title, message, null, callback, -1, buttons);
         }
 
         protected void ShowConfirmationDialogWithAgreeCheckbox(string title, string message, string agreeText,
-            System.Action<int> callback, int buttonNeedingAgreement, params string[] buttons)
+            Action<int> callback, int buttonNeedingAgreement, params string[] buttons)
         {
             Controller.ShowDialog(title, message, agreeText, callback, buttonNeedingAgreement, buttons);
         }

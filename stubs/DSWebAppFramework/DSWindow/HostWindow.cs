@@ -1,9 +1,9 @@
 // Stand-in for the maker's UI framework (DSWebAppFramework): the host window. Instead of a browser it shows the
 // log of what the pages receive and takes the pages' calls as commands (typed, from standard input or Execute).
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using CommonLibrary.Logger;
@@ -19,8 +19,12 @@ namespace DSWebAppFramework.DSWindow
         private static bool reading;
         private readonly TextBox log = new TextBox { Dock = DockStyle.Fill, Multiline = true, ReadOnly = true, WordWrap = false, ScrollBars = ScrollBars.Both };
         private readonly TextBox command = new TextBox { Dock = DockStyle.Bottom };
-        private readonly StringBuilder pending = new StringBuilder();
+        // Mono's TextBox is very slow with long text: the box shows the last 100 lines cut at 200 characters
+        // (standard output gets them whole).
+        private readonly Queue<string> shown = new Queue<string>();
+        private readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 500 };
         private readonly Context context;
+        private bool changed;
 
         public HostWindow()
         {
@@ -41,6 +45,8 @@ namespace DSWebAppFramework.DSWindow
             SynchronizationContext.SetSynchronizationContext(context);
             Controller = new WindowController(Post);
             DSLog.LineWritten += Append;
+            timer.Tick += (s, e) => ShowLog();
+            timer.Start();
             lock (sync)
             {
                 current = this;
@@ -77,14 +83,15 @@ namespace DSWebAppFramework.DSWindow
 
         public void OpenSystemFeature(SystemFeature feature, string argument = null, bool flag = false)
         {
-            WindowController.Log($"[open] {feature} {argument}".TrimEnd());
+            var what = $"{feature} {argument}".TrimEnd();
+            WindowController.Log("[open] " + what);
             try
             {
                 Process.Start(new ProcessStartInfo(feature == SystemFeature.Calculator ? "calc.exe" : argument) { UseShellExecute = true })?.Dispose();
             }
             catch (Exception e)
             {
-                WindowController.Log($"[open failed] {feature} {argument}: {e.Message}");
+                WindowController.Log($"[open failed] {what}: {e.Message}");
             }
         }
 
@@ -100,6 +107,7 @@ namespace DSWebAppFramework.DSWindow
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             DSLog.LineWritten -= Append;
+            timer.Dispose();
             lock (sync)
             {
                 if (current == this)
@@ -147,25 +155,32 @@ namespace DSWebAppFramework.DSWindow
 
         private void Append(string line)
         {
-            lock (pending)
+            lock (shown)
             {
-                if (pending.Length == 0)
+                shown.Enqueue(line.Length > 200 ? line.Substring(0, 200) + "..." : line);
+                if (shown.Count > 100)
                 {
-                    Post(Flush);
+                    shown.Dequeue();
                 }
-                pending.AppendLine(line);
+                changed = true;
             }
         }
 
-        private void Flush()
+        private void ShowLog()
         {
             string text;
-            lock (pending)
+            lock (shown)
             {
-                text = pending.ToString();
-                pending.Clear();
+                if (!changed)
+                {
+                    return;
+                }
+                changed = false;
+                text = string.Join(Environment.NewLine, shown);
             }
-            log.AppendText(text);
+            log.Text = text;
+            log.SelectionStart = text.Length;
+            log.ScrollToCaret();
         }
 
         /// <summary>
