@@ -7,6 +7,8 @@ CREATE TABLE favorite(question_id INTEGER PRIMARY KEY, value INTEGER NOT NULL, m
 CREATE TABLE mark(question_id INTEGER PRIMARY KEY, value INTEGER NOT NULL, modified TEXT);
 -- kind: 0 saved, 1 default, 2 autosave; data: the session's JSON
 CREATE TABLE session(id INTEGER PRIMARY KEY AUTOINCREMENT, kind INTEGER NOT NULL, name TEXT, test_name TEXT, timestamp TEXT, data TEXT NOT NULL);
--- graded quizzes; data: the result's JSON
-CREATE TABLE result(id INTEGER PRIMARY KEY AUTOINCREMENT, test_id INTEGER NOT NULL, mode TEXT, score INTEGER, timestamp TEXT, shared INTEGER NOT NULL DEFAULT 0, data TEXT);
+-- graded quizzes; data: the result's JSON; cloud_id: the shared copy's id on the cloud
+CREATE TABLE result(id INTEGER PRIMARY KEY AUTOINCREMENT, test_id INTEGER NOT NULL, mode TEXT, score INTEGER, timestamp TEXT, shared INTEGER NOT NULL DEFAULT 0, data TEXT, cloud_id INTEGER UNIQUE);
 CREATE TABLE telemetry(id INTEGER PRIMARY KEY AUTOINCREMENT, timestamp TEXT, data TEXT);
+-- the vendor's messages already viewed
+CREATE TABLE message_viewed(id INTEGER PRIMARY KEY);

@@ -11,7 +11,7 @@ using GroundSchool.Core.DataModels;
 using GroundSchool.Core.DataModels.UserDatabase;
 using GroundSchool.Core.DataModels.UserDatabase.SelectOptions;
 using GroundSchool.Core.Extensions;
-using GroundSchool.Core.Ralrevia.RalreviaHelper;
+using static GroundSchool.Core.Ralrevia.RalreviaHelper;
 using GroundSchool.Core.QuestionFilter;
 using GroundSchool.Core.Unlock;
 using GroundSchool.Core.Utils;

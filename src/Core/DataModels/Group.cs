@@ -44,8 +44,8 @@ namespace GroundSchool.Core.DataModels
 
         public static Group GetById(int id) => GetList().FirstOrDefault(g => g.Id == id);
 
-        /// <summary>The unlocked groups: none until the unlock part answers per group (no valid unlock code exists here).</summary>
-        public static int[] GetActivatedIds() => new int[0];
+        /// <summary>The groups that the stored unlock codes unlock.</summary>
+        public static int[] GetActivatedIds() => Unlock.UnlockManager.Instance.UnlockedGroupIds;
 
         public static int[] GetInstalledIds() => GetList().Where(g => g.IsInstalled).Select(g => g.Id).ToArray();
 

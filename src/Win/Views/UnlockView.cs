@@ -81,6 +81,12 @@ namespace GroundSchool.Views
 
         private async Task RegisterSeatAsync()
         {
+            ShowProgressDialog("Please wait...");
+            var result = await siteLicenseService.RegisterSeatAsync();
+            HideProgressDialog();
+
+            RegisterSeatFail = result.IsFailure;
+            result.OnFailure(message => ShowConfirmationDialog("Ground School", message, UnlockView_RegisterSeatDialogCallback, "Try Again", "Relock and Exit"));
         }
 
         public async void UnlockView_RegisterSeatDialogCallback(int variant)

@@ -80,7 +80,7 @@ namespace GroundSchool.Views
                                               .AddParam("progressSeriesDescriptor", studyProgressService.GetProgressSeriesDescriptor(studyMode, session.TestId).ToJson())
                                               .AddParam("progressResult", studyProgressService.GetStudyProgress(studyMode, session.TestId, 0).ToJson());
 
-            if (SessionManager.Current.QuestionSelectionMode == QuestionSelectionMode.Topic)
+            if (SessionManager.Current.QuestionSelectionMode == QuestionSelectionMode.Chapters)
                 config.AddParam("studyAreas", quizResult.StudyAreas.Values.ToJson());
             else
                 config.AddParam("studyAreas", quizResult.AcsCodes.Values.ToJson());

@@ -21,7 +21,9 @@ namespace GroundSchool.Tests.Core
 
         public override string FamilyName => "FAA";
 
-        public override string ServerUrl => "http://localhost:5080/";
+        public override string ServerUrl => Server;
+
+        public string Server { get; set; } = "http://localhost:5080/";
     }
 
     /// <summary>Points ApplicationData at a new temporary folder and installs the sample content.</summary>

@@ -6,7 +6,7 @@ using GroundSchool.Core;
 using GroundSchool.Core.Contracts.Services;
 using GroundSchool.Core.DataModels;
 using GroundSchool.Core.Network;
-using GroundSchool.Core.Ralrevia.RalreviaHelper;
+using static GroundSchool.Core.Ralrevia.RalreviaHelper;
 using GroundSchool.Core.ViewModels;
 using GroundSchool.Helpers;
 using TinyIoC;

@@ -7,7 +7,7 @@ using GroundSchool.Core.Contracts.Services;
 using GroundSchool.Core.DataModels;
 using GroundSchool.Core.Network;
 using GroundSchool.Core.Network.Update;
-using GroundSchool.Core.Ralrevia.RalreviaHelper;
+using static GroundSchool.Core.Ralrevia.RalreviaHelper;
 using GroundSchool.Core.Unlock;
 using GroundSchool.Helpers;
 using TinyIoC;

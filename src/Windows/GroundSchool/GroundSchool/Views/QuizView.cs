@@ -273,7 +273,7 @@ namespace GroundSchool.Views
             var reference = string.Empty;
             var title = string.Empty;
 
-            if (session.QuestionSelectionMode == QuestionSelectionMode.ByAcsCode)
+            if (session.QuestionSelectionMode == QuestionSelectionMode.AcsCodes)
             {
                 title = AcsCode.GetByQuestionId(quiz.Question.Id).FormattedCodeDescription;
             }

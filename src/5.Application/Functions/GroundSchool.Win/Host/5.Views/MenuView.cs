@@ -17,6 +17,7 @@ using GroundSchool.Core.Unlock;
 using GroundSchool.Core.ViewModels;
 using GroundSchool.Views.Frame;
 using TinyIoC;
+using UserDatabase = GroundSchool.Core.DataModels.UserDatabase;
 
 namespace GroundSchool.Views
 {
@@ -68,6 +69,7 @@ namespace GroundSchool.Views
             SendTelemetryDataIfNeeded();
             SyncUserDataIfNeeded();
             CheckSiteLicenseIfNeeded();
+            ShowMessagesIfNeeded();
 
             UserDatabase.UserSetting.IsStartup = false;
         }
@@ -117,6 +119,10 @@ namespace GroundSchool.Views
 
         private async void CheckSiteLicenseIfNeeded()
         {
+            if (!UnlockManager.Instance.IsSiteLicense) { return; }
+
+            var result = await siteLicenseService.CheckAsync();
+            result.OnFailure(message => ShowConfirmationDialog("Ground School", message, MenuView_SiteLicenseCheckCallback, "Exit", "Continue"));
         }
 
         private async void ShowMessagesIfNeeded()

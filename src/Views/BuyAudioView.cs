@@ -1,0 +1,37 @@
+using DSWebAppFramework.Common;
+using GroundSchool.Core;
+using GroundSchool.Core.DataModels;
+using GroundSchool.Core.Ralrevia;
+
+namespace GroundSchool.Views
+{
+    public class BuyAudioView : DSView
+    {
+        private IViewUpdateReceiver viewUpdateReceiver;
+        private int? groupId;
+
+        public IViewUpdateReceiver ViewUpdateReceiver { set { viewUpdateReceiver = value; } }
+        public int GroupId { set { groupId = value; } }
+
+        public BuyAudioView(IDSWindowController viewManager) : base(viewManager)
+        {
+        }
+
+        public void BuyAudioView_Loaded()
+        {
+            groupId = groupId ?? Setting.GroupId;
+
+            DSCallConfig.SetMethod("buyAudioView_Initialize")
+                .AddParam("group", Group.GetById(groupId.Value).ToJson())
+                .AddParam("isAudioPurchased", ApplicationData.Instance.IsAudioPurchased())
+                .AddParam("ACCESS_AUDIO_MESSAGE", RalreviaHelper.TextConstants.ACCESS_AUDIO_MESSAGE)
+                .Run(this);
+        }
+
+        public void BuyAudioView_Close()
+        {
+            viewUpdateReceiver?.ViewUpdated();
+            Close();
+        }
+    }
+}
