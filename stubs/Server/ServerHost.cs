@@ -34,6 +34,8 @@ namespace GroundSchool.Server
                     }
                     catch (Exception)
                     {
+                        // the listener was closed
+                        break;
                     }
                 }
             }) { IsBackground = true }.Start();

@@ -29,7 +29,12 @@ namespace GroundSchool.Core.DataModels
             return UserSetting.ShowUnpopulatedAcsCodes ? all : all.Where(a => a.QuestionCount > 0).ToList();
         }
 
-        public static IEnumerable<int> GetIdsForSelectedOptions() => ListBySelectedOptions().Where(a => a.QuestionCount > 0).Select(a => a.Id);
+        /// <summary>The codes with questions that pass the image option (not the stacks: "select all" turns every stack on).</summary>
+        public static IEnumerable<int> GetIdsForSelectedOptions()
+        {
+            var pool = Question.Filter(CriteriesHelper.GetCriteriaList(false, false));
+            return All().Where(a => pool.Any(q => q.AcsCodeId == a.Id)).Select(a => a.Id);
+        }
 
         /// <summary>The codes of the session test's questions.</summary>
         public static List<AcsCode> GetAvailableList()

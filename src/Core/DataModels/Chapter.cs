@@ -18,7 +18,9 @@ namespace GroundSchool.Core.DataModels
         /// <summary>The chapters of the session's test, counting the questions that pass the stack and image options.</summary>
         public static List<Chapter> ListBySelectedOptions() => Count(Question.Filter(CriteriesHelper.GetCriteriaList(false, true)));
 
-        public static IEnumerable<int> GetIdsForSelectedOptions() => ListBySelectedOptions().Where(c => c.QuestionCount > 0).Select(c => c.Id);
+        /// <summary>The chapters with questions that pass the image option (not the stacks: "select all" turns every stack on).</summary>
+        public static IEnumerable<int> GetIdsForSelectedOptions() =>
+            Count(Question.Filter(CriteriesHelper.GetCriteriaList(false, false))).Where(c => c.QuestionCount > 0).Select(c => c.Id);
 
         public static List<Chapter> GetList(int[] ids) => All().Where(c => ids.Contains(c.Id)).ToList();
 

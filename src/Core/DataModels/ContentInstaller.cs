@@ -30,6 +30,14 @@ namespace GroundSchool.Core.DataModels
         /// <summary>The installed content version, 0 when not installed.</summary>
         public static int InstalledVersion(Group group) => int.Parse(Info(group, "version") ?? "0", CultureInfo.InvariantCulture);
 
+        internal static bool IsUpToDate(Group group) => Info(group, "uptodate") == "1";
+
+        internal static void SetUpToDate(Group group, bool value)
+        {
+            if (InstalledVersion(group) > 0)
+                Db.Execute(group.ContentDbName, "INSERT OR REPLACE INTO info VALUES('uptodate', @p0)", value ? "1" : "0");
+        }
+
         internal static DateTime? InstalledTime(Group group)
         {
             var time = Info(group, "installed");

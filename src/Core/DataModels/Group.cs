@@ -20,7 +20,8 @@ namespace GroundSchool.Core.DataModels
 
         public bool IsInstalled => ContentInstaller.InstalledVersion(this) > 0;
 
-        public bool IsUpToDate { get; set; }
+        /// <summary>Kept with the installed content: set after a completed update.</summary>
+        public bool IsUpToDate { get => ContentInstaller.IsUpToDate(this); set => ContentInstaller.SetUpToDate(this, value); }
 
         public bool HasAudioAccess => AudioFree || BillingService.IsPurchased("audio-" + Abbreviation);
 

@@ -23,10 +23,12 @@ namespace GroundSchool.Core
 
         public event EventHandler<TimeEventArgs> TimeChanged;
 
+        /// <summary>Starts before the session's current quiz: the first MoveNext returns it (the first quiz of a new session).</summary>
         public QuizAdapter(StudySession session)
         {
             this.session = session;
             session.EnsureQuizzes();
+            session.QuizPosition = Math.Max(-1, session.QuizPosition - 1);
             states = session.Quizzes;
             quizzes = states.Select((s, i) => new Quiz(session, s, i + 1)).ToList();
             if (!IsGraded)

@@ -111,7 +111,7 @@ namespace GroundSchool.Tests.Core
             Stack.Populate(Range(106, 109), 3);
             s.EnabledStacks = new List<int> { 1, 2 };
             Assert.Equal(new[] { 5, 0, 4 }, Chapter.ListBySelectedOptions().Select(c => c.QuestionCount));
-            Assert.Equal(new[] { 1, 3 }, Chapter.GetIdsForSelectedOptions());
+            Assert.Equal(new[] { 1, 2, 3 }, Chapter.GetIdsForSelectedOptions());
             Assert.Equal(new[] { 1, 2, 3 }, Chapter.ChaptersContainingQuestions().Select(c => c.Id));
 
             s.OnlyImageRelatedQuestions = true;
@@ -120,7 +120,7 @@ namespace GroundSchool.Tests.Core
             Assert.Equal(new[] { 3, 4, 5 }, AcsCode.ListBySelectedOptions().Select(a => a.Id).OrderBy(i => i));
             UserSetting.ShowUnpopulatedAcsCodes = true;
             Assert.Equal(7, AcsCode.ListBySelectedOptions().Count);
-            Assert.Equal(new[] { 3, 4, 5 }, AcsCode.GetIdsForSelectedOptions().OrderBy(i => i));
+            Assert.Equal(new[] { 2, 3, 4, 5 }, AcsCode.GetIdsForSelectedOptions().OrderBy(i => i));
         }
 
         [Fact]

@@ -186,9 +186,8 @@ namespace GroundSchool.Tests.Core
             a.MoveNext();
             var copy = StudySession.Deserialize(SessionManager.Current.Serialize());
             var b = new QuizAdapter(copy);
-            Assert.Equal("2", b.CurrentQuiz.Id);
             Assert.True(b.Quizzes[0].IsCorrect);
-            Assert.Equal("3", b.MoveNext().Id);
+            Assert.Equal("2", b.MoveNext().Id);
 
             copy.Questions = Question.GetList(new[] { 102, 103, 104 });
             b = new QuizAdapter(copy);

@@ -68,15 +68,16 @@ namespace DSWebAppFramework.Win.Controllers
                 }
                 views.Remove(view);
                 views.Add(view);
+                // Queued before the line is logged: a command sent on seeing it runs after X_Loaded.
+                post(() =>
+                {
+                    if (IsOpen(view))
+                    {
+                        Invoke(view, view.GetType().GetMethod(name + "_Loaded", Type.EmptyTypes), new string[0]);
+                    }
+                });
                 Log($"[open] {name} {size} {path}");
             }
-            post(() =>
-            {
-                if (IsOpen(view))
-                {
-                    Invoke(view, view.GetType().GetMethod(name + "_Loaded", Type.EmptyTypes), new string[0]);
-                }
-            });
         }
 
         public void Close(DSView view)

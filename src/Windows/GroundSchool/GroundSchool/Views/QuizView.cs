@@ -475,11 +475,6 @@ namespace GroundSchool.Views
                 return;
             }
 
-            if (studyMode.LearningByListening)
-            {
-                DSSound.Stop();
-            }
-
             ShowMenuView();
         }
 
@@ -503,6 +498,11 @@ namespace GroundSchool.Views
 
         private void ShowMenuView()
         {
+            if (studyMode.LearningByListening)
+            {
+                DSSound.Stop();
+            }
+
             quizAdapter.Grade();
             SessionManager.ClearAutosave();
             new MenuView(GSWindow.ViewManager).ShowFullscreen();
