@@ -162,8 +162,8 @@ namespace GroundSchool.Tests.Jobs
                 p.WaitFor("messageView_Initialize.*#006ee7");
                 p.WaitFor("messageView_Initialize.*#f5a623");
                 p.WaitFor("messageView_Initialize.*#d0021b");
-                p.Send("MessageView_Close");
-                p.Send("MessageView_Close");
+                p.Call("MessageView_Close", @"\[close\] MessageView");
+                p.Call("MessageView_Close", @"\[close\] MessageView");
                 p.Call("MessageView_Close", @"\[close\] MessageView");
                 Assert.Empty((await Get<IMessageService>().GetAllMessagesAsync()).Value.GetRecentMessages());
                 p.Call("MenuView_ShowAllMessages", "messageView_Initialize.*#03114d, notificationIcon=MESSAGE_ICON, htmlContent=.*Bring your endorsement");
