@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GroundSchool.Core.DataModels;
+using GroundSchool.Core.DataModels.UserDatabase;
 using GroundSchool.Core.DataModels.UserDatabase.SelectOptions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
@@ -53,7 +54,7 @@ namespace GroundSchool.Core
 
         public List<int> AcsCodeIds { get; set; } = new List<int>();
 
-        public List<int> EnabledStacks { get; set; } = Enumerable.Range(1, 5).ToList();
+        public List<int> EnabledStacks { get; set; } = Stack.Numbers.ToList();
 
         public bool OnlyImageRelatedQuestions { get; set; }
 

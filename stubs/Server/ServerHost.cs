@@ -1,4 +1,4 @@
-// Stand-in for the maker's servers (content/update, cloud, licence): the HTTP API of notes/server-api.md, state in memory.
+// Stand-in for the maker's servers (content/update, cloud, licence): the HTTP API the clients call, state in memory.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

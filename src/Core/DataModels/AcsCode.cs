@@ -48,7 +48,7 @@ namespace GroundSchool.Core.DataModels
         public static AcsCode GetByQuestionId(int questionId) =>
             DataManager.QueryContent("SELECT a.id, a.code, a.description FROM acs_code a JOIN question q ON q.acs_code_id = a.id WHERE q.id = @p0", Map, questionId).FirstOrDefault();
 
-        static List<AcsCode> All() => DataManager.QueryContent("SELECT id, code, description FROM acs_code ORDER BY code", Map);
+        internal static List<AcsCode> All() => DataManager.QueryContent("SELECT id, code, description FROM acs_code ORDER BY code", Map);
 
         static AcsCode Map(System.Data.IDataRecord r) => new AcsCode { Id = r.Int(0), Code = r.Str(1), Description = r.Str(2) };
     }
@@ -71,7 +71,7 @@ namespace GroundSchool.Core.DataModels
 
         public static SubjectMatterCode GetById(int id) => All().FirstOrDefault(c => c.Id == id);
 
-        static List<SubjectMatterCode> All() => DataManager.QueryContent("SELECT id, code, description FROM learning_code ORDER BY code",
+        internal static List<SubjectMatterCode> All() => DataManager.QueryContent("SELECT id, code, description FROM learning_code ORDER BY code",
             r => new SubjectMatterCode { Id = r.Int(0), Code = r.Str(1), Description = r.Str(2) });
     }
 }

@@ -25,12 +25,18 @@ namespace GroundSchool.Core.DataModels
         public static List<Chapter> GetList(int[] ids) => All().Where(c => ids.Contains(c.Id)).ToList();
 
         /// <summary>The chapters with questions in the session's test.</summary>
-        public static IEnumerable<Chapter> ChaptersContainingQuestions() => Count(Question.Filter(new List<ICriteria>())).Where(c => c.QuestionCount > 0);
+        public static IEnumerable<Chapter> ChaptersContainingQuestions() => Count(Question.Filter(new List<ICriteria>()));
+
+        /// <summary>The chapters with questions in the test.</summary>
+        internal static List<Chapter> ForTest(int testId)
+        {
+            var ids = Question.Load(testId).Select(q => q.ChapterId).ToList();
+            return All().Where(c => ids.Contains(c.Id)).ToList();
+        }
 
         static List<Chapter> Count(Question[] pool)
         {
-            var test = Question.Load(SessionManager.Current.TestId);
-            var chapters = All().Where(c => test.Any(q => q.ChapterId == c.Id)).ToList();
+            var chapters = ForTest(SessionManager.Current.TestId);
             chapters.ForEach(c => c.QuestionCount = pool.Count(q => q.ChapterId == c.Id));
             return chapters;
         }

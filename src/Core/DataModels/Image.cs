@@ -21,6 +21,9 @@ namespace GroundSchool.Core.DataModels
 
         public static List<Image> GetAll() => Query("", 0);
 
+        /// <summary>The figures of those ids that exist, in that order.</summary>
+        internal static List<Image> GetList(IEnumerable<int> ids) => ids.Select(GetById).Where(i => i != null).ToList();
+
         static List<Image> Query(string where, int arg)
         {
             var folder = DataManager.CurrentGroup.FilesFolder;

@@ -58,7 +58,7 @@ namespace GroundSchool.Core.Print
                 QuizHtml.Answers(q, -1, variant != QuestionVariant.QuestionsOnly) +
                 (variant == QuestionVariant.QuestionsAnswersExplanations ? QuizHtml.Explanation(q) : "") + "</div>"));
             if (configuration.PrintReferenceFigures)
-                body += string.Concat(questions.SelectMany(q => q.FigureIds).Distinct().Select(Image.GetById).Where(i => i != null).Select(i => QuizHtml.Figure(i, "file")));
+                body += QuizHtml.Figures(questions.SelectMany(q => q.FigureIds).Distinct(), "file");
             return PrintFile.Write(directory, "Questions", "Questions", body);
         }
     }
@@ -74,8 +74,7 @@ namespace GroundSchool.Core.Print
             this.figureIds = figureIds;
         }
 
-        public string Render() => PrintFile.Write(directory, "Figures", "Figures",
-            string.Concat(figureIds.Select(Image.GetById).Where(i => i != null).Select(i => QuizHtml.Figure(i, "file"))));
+        public string Render() => PrintFile.Write(directory, "Figures", "Figures", QuizHtml.Figures(figureIds, "file"));
     }
 
     public class ResultsPrintRenderer

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using CommonLibrary.Extensions;
@@ -18,7 +19,9 @@ namespace GroundSchool.Core
         public static string Explanation(Question q) => $"<div class=\"explanation\">{q.Explanation}</div>" +
             (string.IsNullOrEmpty(q.Reference) ? "" : $"<p class=\"reference\">Reference: {Encode(q.Reference)}</p>");
 
-        public static string Figures(Question q, string scheme) => string.Concat(ReferenceImagesCollection.Instance.ForQuestion(q).Select(i => Figure(i, scheme)));
+        public static string Figures(Question q, string scheme) => Figures(q.FigureIds, scheme);
+
+        public static string Figures(IEnumerable<int> figureIds, string scheme) => string.Concat(Image.GetList(figureIds).Select(i => Figure(i, scheme)));
 
         public static string Figure(Image i, string scheme) =>
             $"<figure><img src=\"{Encode(i.FilePath.ToSchemeUrl(scheme))}\" alt=\"{Encode(i.Name)}\"/><figcaption>{Encode(i.Name)}</figcaption></figure>";

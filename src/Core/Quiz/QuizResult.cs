@@ -20,8 +20,9 @@ namespace GroundSchool.Core
             Score = TotalCount == 0 ? 0 : CorrectCount * 100 / TotalCount;
             var chapters = Chapter.GetList(list.Select(q => q.Question.ChapterId).Distinct().ToArray());
             StudyAreas = Areas(list, q => q.ChapterId, id => chapters.FirstOrDefault(c => c.Id == id) is Chapter ch ? (ch.Number.ToString(), ch.Name) : ("", ""));
-            AcsCodes = Areas(list, q => q.AcsCodeId, id => AcsCode.GetById(id) is AcsCode a ? (a.Code, a.Description) : ("", ""));
-            var descriptions = DataManager.QueryContent("SELECT code, description FROM learning_code", r => new[] { r.Str(0), r.Str(1) }).ToDictionary(r => r[0], r => r[1]);
+            var acsCodes = AcsCode.All();
+            AcsCodes = Areas(list, q => q.AcsCodeId, id => acsCodes.FirstOrDefault(c => c.Id == id) is AcsCode a ? (a.Code, a.Description) : ("", ""));
+            var descriptions = SubjectMatterCode.All().ToDictionary(c => c.Code, c => c.Description);
             FAALearningCodes = list.Where(q => !q.IsCorrect).SelectMany(q => q.Question.LearningCodes).GroupBy(c => c).OrderBy(g => g.Key).ToDictionary(g => g.Key,
                 g => new LearningCodeResult { Code = g.Key, Description = descriptions.TryGetValue(g.Key, out var d) ? d : "", Missed = g.Count() });
         }

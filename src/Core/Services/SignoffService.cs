@@ -5,7 +5,6 @@ using CommonLibrary.Exceptions;
 using GroundSchool.Core.Contracts.Services;
 using GroundSchool.Core.DataModels;
 using GroundSchool.Core.DataModels.UserDatabase;
-using GroundSchool.Core.QuestionFilter;
 
 namespace GroundSchool.Core.Services
 {
@@ -14,11 +13,11 @@ namespace GroundSchool.Core.Services
         /// <summary>Sign-off needs a session that covers the whole test.</summary>
         public Result CanEnable(StudySession session)
         {
-            var chapters = Question.Filter(new List<ICriteria>(), session.TestId).Select(q => q.ChapterId).Distinct();
+            var chapters = Chapter.ForTest(session.TestId).Select(c => c.Id);
             var errors = new List<string>();
             if (session.QuestionSelectionMode != QuestionSelectionMode.Chapters || chapters.Except(session.ChapterIds).Any())
                 errors.Add("Select every chapter of the test (by chapter, not by ACS code).");
-            if (Enumerable.Range(Stack.Lowest, Stack.Highest).Except(session.EnabledStacks).Any())
+            if (Stack.Numbers.Except(session.EnabledStacks).Any())
                 errors.Add("Turn on every question stack.");
             if (session.OnlyImageRelatedQuestions)
                 errors.Add("Turn off the figure filter.");

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using CommonLibrary.Exceptions;
 using GroundSchool.Core.Contracts.Services;
 using GroundSchool.Core.DataModels;
-using GroundSchool.Core.QuestionFilter;
 using GroundSchool.Core.Services;
 using Newtonsoft.Json.Linq;
 
@@ -54,7 +53,7 @@ namespace GroundSchool.Core.StudyProgress
         {
             Variant = studyMode,
             Title = (studyMode == Simulated ? "Simulated tests: " : "All results: ") + Test.GetById(testId)?.FormattedNameAbbreviation,
-            Chapters = Chapter.GetList(Question.Filter(new List<ICriteria>(), testId).Select(q => q.ChapterId).Distinct().ToArray())
+            Chapters = Chapter.ForTest(testId)
         };
 
         /// <summary>Scores of the test's simulated tests, of all its results, or one chapter's percent in each result.</summary>

@@ -24,6 +24,9 @@ namespace GroundSchool.Core.DataModels.UserDatabase
     {
         public const int Lowest = 1, Highest = 5;
 
+        /// <summary>Every stack number, lowest first.</summary>
+        public static IEnumerable<int> Numbers => Enumerable.Range(Lowest, Highest - Lowest + 1);
+
         public int QuestionId { get; set; }
 
         public int StackNumber { get; set; }
@@ -50,7 +53,7 @@ namespace GroundSchool.Core.DataModels.UserDatabase
         {
             var pool = Question.Filter(CriteriesHelper.GetCriteriaList(true, false));
             var numbers = GetNumbers();
-            return Enumerable.Range(Lowest, Highest).ToDictionary(n => n, n => pool.Count(q => Number(numbers, q.Id) == n));
+            return Numbers.ToDictionary(n => n, n => pool.Count(q => Number(numbers, q.Id) == n));
         }
 
         internal static Dictionary<int, int> GetNumbers() =>
