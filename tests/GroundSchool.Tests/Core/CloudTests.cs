@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using CommonLibrary.Network;
@@ -16,7 +14,6 @@ using GroundSchool.Core.Network.Update;
 using GroundSchool.Core.Services;
 using GroundSchool.Core.StudyProgress;
 using GroundSchool.Core.Unlock;
-using GroundSchool.Server;
 using TinyIoC;
 using Xunit;
 using TaskStatus = GroundSchool.Core.Network.TaskStatus;
@@ -26,7 +23,7 @@ namespace GroundSchool.Tests.Core
     public class CloudTests
     {
         const string Down = "http://127.0.0.1:1/";
-        static readonly string server = StartServer();
+        static readonly string server = TestData.StartServer(out _);
 
         class Online : Reachability
         {
@@ -56,16 +53,6 @@ namespace GroundSchool.Tests.Core
             public void Save(string confetti) => Codes.Add(confetti);
 
             public void Clear() => Codes.Clear();
-        }
-
-        static string StartServer()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            ServerHost.Start(port, Path.Combine(TestData.OutputFolder, "content"));
-            return $"http://127.0.0.1:{port}/";
         }
 
         static ApiCloudService Api => new ApiCloudService(new Online());

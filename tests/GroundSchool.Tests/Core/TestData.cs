@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using GroundSchool.Core;
 using GroundSchool.Core.DataModels;
+using GroundSchool.Server;
 using TinyIoC;
 using Xunit;
 
@@ -11,7 +14,7 @@ namespace GroundSchool.Tests.Core
 {
     public class TestApplicationData : ApplicationData
     {
-        public override string DataFolder { get; } = Path.Combine(Path.GetTempPath(), "gs-tests", Guid.NewGuid().ToString("N"));
+        public override string DataFolder { get; } = TestData.NewFolder();
 
         public override string AssetsFolder => Path.Combine(TestData.OutputFolder, "Assets");
 
@@ -30,6 +33,19 @@ namespace GroundSchool.Tests.Core
     public static class TestData
     {
         public static string OutputFolder => AppDomain.CurrentDomain.BaseDirectory;
+
+        public static string NewFolder() => Path.Combine(Path.GetTempPath(), "gs-tests", Guid.NewGuid().ToString("N"));
+
+        /// <summary>Starts the server replacement on a free loopback port and returns its address.</summary>
+        public static string StartServer(out IDisposable server)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            server = ServerHost.Start(port, Path.Combine(OutputFolder, "content"));
+            return $"http://127.0.0.1:{port}/";
+        }
 
         public static TestApplicationData Start(bool install = true)
         {

@@ -20,9 +20,7 @@ namespace GroundSchool.Tests.Jobs
 
         static void Quiz(RunningProgram p)
         {
-            p.Send("MenuView_PrepareForTest");
-            p.Call("Main.SelectTest 1", "questionSelectionView_Initialize");
-            p.Call("QuestionSelectionView_Next", "testOptionsView_Initialize");
+            p.ToTestOptions();
             p.Call("StudyMode.Go", "quizView_RenderQuiz");
         }
 
@@ -80,8 +78,7 @@ namespace GroundSchool.Tests.Jobs
         {
             using (var p = new RunningProgram())
             {
-                p.Call("MenuView_PrepareForTest", "testSelectionView_Initialize");
-                p.Call("Main.SelectTest 1", "questionSelectionView_Initialize");
+                p.ToQuestionSelection();
                 p.Call(command, @"\[message\] Ground School: " + message + " is available when Ground School is unlocked");
             }
         }

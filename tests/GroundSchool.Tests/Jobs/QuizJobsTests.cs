@@ -12,9 +12,7 @@ namespace GroundSchool.Tests.Jobs
         {
             var p = new RunningProgram();
             p.WaitFor("messageView_Initialize.*#d0021b");
-            p.Call("MenuView_PrepareForTest", "testSelectionView_Init");
-            p.Call("Main.Next", "questionSelectionView_Init");
-            p.Call("QuestionSelectionView_Next", "testOptionsView_Init");
+            p.ToTestOptions();
             return p;
         }
 

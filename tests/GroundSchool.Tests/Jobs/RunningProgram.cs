@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Group = GroundSchool.Core.DataModels.Group;
 using System.Threading;
@@ -11,7 +9,6 @@ using CommonLibrary.Logger;
 using GroundSchool.Core.DataModels;
 using GroundSchool.Core.DataModels.UserDatabase;
 using GroundSchool.Helpers;
-using GroundSchool.Server;
 using GroundSchool.Tests.Core;
 
 namespace GroundSchool.Tests.Jobs
@@ -30,14 +27,9 @@ namespace GroundSchool.Tests.Jobs
         /// <param name="dataFolder">the data folder of an earlier run, to start again on its data</param>
         public RunningProgram(bool install = true, string dataFolder = null)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            server = ServerHost.Start(port, Path.Combine(TestData.OutputFolder, "content"));
-            DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "gs-tests", Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("GROUNDSCHOOL_SERVER", TestData.StartServer(out server));
+            DataFolder = dataFolder ?? TestData.NewFolder();
             Environment.SetEnvironmentVariable("GROUNDSCHOOL_DATA", DataFolder);
-            Environment.SetEnvironmentVariable("GROUNDSCHOOL_SERVER", $"http://127.0.0.1:{port}/");
 
             // What a new process starts with.
             UserSetting.IsStartup = true;
@@ -95,6 +87,20 @@ namespace GroundSchool.Tests.Jobs
                     Monitor.Wait(lines, left);
                 }
             }
+        }
+
+        /// <summary>From the main menu to the question selection of the first test (every chapter).</summary>
+        public void ToQuestionSelection()
+        {
+            Call("MenuView_PrepareForTest", "testSelectionView_Initialize");
+            Call("Main.Next", "questionSelectionView_Initialize");
+        }
+
+        /// <summary>From the main menu on to the test options.</summary>
+        public void ToTestOptions()
+        {
+            ToQuestionSelection();
+            Call("QuestionSelectionView_Next", "testOptionsView_Initialize");
         }
 
         /// <summary>Sends a command and waits for a line that matches the pattern.</summary>

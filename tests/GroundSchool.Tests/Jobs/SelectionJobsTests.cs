@@ -14,8 +14,7 @@ namespace GroundSchool.Tests.Jobs
         static RunningProgram AtQuestionSelection()
         {
             var p = new RunningProgram();
-            p.Call("MenuView_PrepareForTest", "testSelectionView_Initialize");
-            p.Call("Main.Next", "questionSelectionView_Initialize");
+            p.ToQuestionSelection();
             return p;
         }
 

@@ -33,9 +33,7 @@ namespace GroundSchool.Tests.Jobs
                 program.Call("MenuView_LogOut", "menuView_Initialize");
                 Until(() => Stack.ForQuestionId(101).StackNumber == 4);
 
-                program.Call("MenuView_PrepareForTest", "testSelectionView_Initialize");
-                program.Call("Main.Next", "questionSelectionView_Initialize");
-                program.Call("QuestionSelectionView_Next", "testOptionsView_Initialize");
+                program.ToTestOptions();
                 program.Call("StudyMode.Go", "quizView_RenderQuiz");
                 program.Call("QuizView_QuestionAnswered 0", "quizView_UpdateQuizList");
                 program.Call("QuizView_Grade", @"^\[dialog\]");
