@@ -1,4 +1,4 @@
--- The application database (ApplicationData.db): groups, tests, settings, main menu.
+-- The application database (ApplicationData.db): groups, tests, settings, main menu; the cloud account and the viewed messages.
 CREATE TABLE groups(id INTEGER PRIMARY KEY, name TEXT NOT NULL, abbreviation TEXT NOT NULL UNIQUE, title TEXT NOT NULL, audio_free INTEGER NOT NULL DEFAULT 0);
 INSERT INTO groups VALUES
 (1, 'Private Pilot', 'PVT', 'Ground School - Private Pilot', 0),
@@ -29,3 +29,8 @@ INSERT INTO menu_items VALUES
 (5, 'Ground School Cloud', 6, 5),
 (6, 'Aviation Library', 5, 6),
 (7, 'About Ground School', 4, 7);
+
+-- The user settings of the cloud account (UserSetting: Email, Password, IsCloudLoggedIn, IsAutoSync), which outlive a group change.
+CREATE TABLE setting(name TEXT PRIMARY KEY, value TEXT);
+-- the vendor's messages already viewed
+CREATE TABLE message_viewed(id INTEGER PRIMARY KEY);

@@ -10,5 +10,3 @@ CREATE TABLE session(id INTEGER PRIMARY KEY AUTOINCREMENT, kind INTEGER NOT NULL
 -- graded quizzes; data: the result's JSON; cloud_id: the shared copy's id on the cloud
 CREATE TABLE result(id INTEGER PRIMARY KEY AUTOINCREMENT, test_id INTEGER NOT NULL, mode TEXT, score INTEGER, timestamp TEXT, shared INTEGER NOT NULL DEFAULT 0, data TEXT, cloud_id INTEGER UNIQUE);
 CREATE TABLE telemetry(id INTEGER PRIMARY KEY AUTOINCREMENT, timestamp TEXT, data TEXT);
--- the vendor's messages already viewed
-CREATE TABLE message_viewed(id INTEGER PRIMARY KEY);

@@ -1,4 +1,5 @@
 using System;
+using GroundSchool.Core.DataModels.UserDatabase;
 using GroundSchool.Core.Services;
 using GroundSchool.Core.StudyProgress;
 using Newtonsoft.Json.Linq;
@@ -10,7 +11,7 @@ namespace GroundSchool.Core
     {
         const string Portal = "http://www.study-portal.example/studystatus/";
 
-        public static bool IsCredentialsAvailable => SyncCloudService.IsLoggedIn;
+        public static bool IsCredentialsAvailable => SyncCloudService.IsLoggedIn && UserSetting.IsCloudLoggedIn;
 
         public static string InviteInstructorUrl => Portal + "invite-instructor";
 

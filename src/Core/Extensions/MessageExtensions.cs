@@ -11,7 +11,7 @@ namespace GroundSchool.Core.Extensions
         /// <summary>The messages not viewed yet on this device.</summary>
         public static IEnumerable<MessageViewModel> GetRecentMessages(this IEnumerable<MessageViewModel> messages)
         {
-            var viewed = Db.Query(DataManager.UserDb, "SELECT id FROM message_viewed", r => r.Int(0));
+            var viewed = Db.Query(DataManager.AppDb, "SELECT id FROM message_viewed", r => r.Int(0));
             return messages.Where(m => !viewed.Contains(m.Id)).ToList();
         }
 
@@ -32,7 +32,7 @@ namespace GroundSchool.Core.Extensions
         public static void MarkMessagesAsViewed(this IEnumerable<MessageViewModel> messages)
         {
             foreach (var message in messages)
-                Db.Execute(DataManager.UserDb, "INSERT OR IGNORE INTO message_viewed(id) VALUES(@p0)", message.Id);
+                Db.Execute(DataManager.AppDb, "INSERT OR IGNORE INTO message_viewed(id) VALUES(@p0)", message.Id);
         }
     }
 }

@@ -18,6 +18,14 @@ namespace GroundSchool.Tests.Jobs
     {
         static T Get<T>() where T : class => TinyIoCContainer.Current.Resolve<T>();
 
+        /// <summary>Changes the group in TestSelectionView, as a page would, and goes back to the main menu.</summary>
+        static void ChangeGroup(RunningProgram p, int groupId)
+        {
+            p.Call("MenuView_PrepareForTest", "testSelectionView_Initialize");
+            p.Call($"Main.GroupChanged {groupId}", "testSelectionView_UpdateTestList");
+            p.Call("Main.Close", @"\[close\] TestSelectionView");
+        }
+
         static void Quiz(RunningProgram p)
         {
             p.ToTestOptions();
@@ -59,6 +67,7 @@ namespace GroundSchool.Tests.Jobs
                 p.Call("QuizView_Save", "saveSessionView_Initialize");
                 p.Call("SaveSessionView_Save Mine", "has been saved");
                 p.Call("QuizView_Menu", "menuView_Initialize");
+                ChangeGroup(p, 2);
                 var id = Regex.Match(p.Call("MenuView_LoadSavedSession", "localSessions="), "\"Id\":(\\d+)").Groups[1].Value;
                 p.Call("LoadSessionView_ShowCredentialsView", "userCredentialsView_Initialize");
                 p.Call("UserCredentialsView_Save a@b.example pass1", @"cloudSessions=\[\]");
@@ -103,9 +112,12 @@ namespace GroundSchool.Tests.Jobs
                 p.Call("MenuView_ShowRaldaviaCloudView", "email=, password=, isLoggedIn=false");
                 p.Call("UserCredentialsView_LostPassword", @"\[message\].*unreachable");
                 p.Call("UserCredentialsView_Save a@b 12", @"\[message\].*valid email address\.<br/>The password");
+                p.Call("UserCredentialsView_Save a@b.example wrong", @"\[message\].*Wrong email or password");
+                Assert.False(StudyStatus.IsCredentialsAvailable);
                 p.Call("UserCredentialsView_Save a@b.example pass1", @"\[close\] UserCredentialsView");
                 Assert.Equal(new[] { 103 }, Favorite.GetQuestionList().Select(q => q.Id));
                 Assert.True(UserSetting.IsCloudLoggedIn);
+                ChangeGroup(p, 2);
                 p.Call("MenuView_ShowRaldaviaCloudView", "email=a@b.example, password=pass1, isLoggedIn=true, isAutoSync=false");
                 p.Send("UserCredentialsView_AutoSyncChanged");
                 p.Call("UserCredentialsView_LogOut", @"\[message\].*logged out");
@@ -162,6 +174,7 @@ namespace GroundSchool.Tests.Jobs
                 p.Call("MessageView_Close", @"\[close\] MessageView");
                 p.Call("MessageView_Close", @"\[close\] MessageView");
                 p.Call("MessageView_Close", @"\[close\] MessageView");
+                ChangeGroup(p, 2);
                 Assert.Empty((await Get<IMessageService>().GetAllMessagesAsync()).Value.GetRecentMessages());
                 p.Call("MenuView_ShowAllMessages", "messageView_Initialize.*#03114d, notificationIcon=MESSAGE_ICON, htmlContent=.*Bring your endorsement");
             }

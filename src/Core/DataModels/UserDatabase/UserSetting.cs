@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 
 namespace GroundSchool.Core.DataModels.UserDatabase
 {
-    /// <summary>The user's settings, kept in the current group's user database.</summary>
+    /// <summary>The user's settings, kept in the current group's user database; the cloud account's in the program's (ApplicationData.db).</summary>
     public static class UserSetting
     {
         /// <summary>True at every program start, until the main menu has loaded.</summary>
@@ -15,13 +15,13 @@ namespace GroundSchool.Core.DataModels.UserDatabase
 
         public static string ApplicationTitle => DataManager.CurrentGroup?.Title ?? "Ground School";
 
-        public static string Email { get => Get(""); set => Set(value); }
+        public static string Email { get => Get("", DataManager.AppDb); set => Set(value, DataManager.AppDb); }
 
-        public static string Password { get => Get(""); set => Set(value); }
+        public static string Password { get => Get("", DataManager.AppDb); set => Set(value, DataManager.AppDb); }
 
-        public static bool IsCloudLoggedIn { get => Get(false); set => Set(value); }
+        public static bool IsCloudLoggedIn { get => Get(false, DataManager.AppDb); set => Set(value, DataManager.AppDb); }
 
-        public static bool IsAutoSync { get => Get(false); set => Set(value); }
+        public static bool IsAutoSync { get => Get(false, DataManager.AppDb); set => Set(value, DataManager.AppDb); }
 
         public static bool ShowDemoView { get => Get(true); set => Set(value); }
 
@@ -59,15 +59,15 @@ namespace GroundSchool.Core.DataModels.UserDatabase
 
         public static string CurrentExplanationLanguage { get => Get("en"); set => Set(value); }
 
-        static T Get<T>(T defaultValue, [CallerMemberName] string name = null)
+        static T Get<T>(T defaultValue, string db = null, [CallerMemberName] string name = null)
         {
-            var value = Db.Scalar(DataManager.UserDb, "SELECT value FROM setting WHERE name = @p0", name) as string;
+            var value = Db.Scalar(db ?? DataManager.UserDb, "SELECT value FROM setting WHERE name = @p0", name) as string;
             if (value == null)
                 return defaultValue;
             return typeof(T).IsEnum ? (T)Enum.Parse(typeof(T), value) : (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
         }
 
-        static void Set<T>(T value, [CallerMemberName] string name = null) =>
-            Db.Execute(DataManager.UserDb, "INSERT OR REPLACE INTO setting(name, value) VALUES(@p0, @p1)", name, Convert.ToString(value, CultureInfo.InvariantCulture));
+        static void Set<T>(T value, string db = null, [CallerMemberName] string name = null) =>
+            Db.Execute(db ?? DataManager.UserDb, "INSERT OR REPLACE INTO setting(name, value) VALUES(@p0, @p1)", name, Convert.ToString(value, CultureInfo.InvariantCulture));
     }
 }
