@@ -84,7 +84,7 @@ namespace GroundSchool.Core
             }
         }
 
-        /// <summary>Orders Questions as ShuffleVariant says and keeps NumberOfQuestions of them for ChooseFromList.</summary>
+        /// <summary>Orders Questions as ShuffleVariant says, drops similar ones when MinimizeSimilarQuestions, and keeps NumberOfQuestions of them for ChooseFromList.</summary>
         public void ShuffleQuestions()
         {
             IEnumerable<Question> list = Questions;
@@ -92,6 +92,12 @@ namespace GroundSchool.Core
             {
                 lock (random)
                     list = list.OrderBy(x => random.Next()).ToList();
+            }
+            if (StudyMode.MinimizeSimilarQuestions)
+            {
+                // Adds each question's learning codes; drops it when none of them is new.
+                var codes = new HashSet<string>();
+                list = list.Where(q => q.LearningCodes.Count == 0 || q.LearningCodes.Count(codes.Add) > 0).ToList();
             }
             if (StudyMode.QuestionsToAskVariant == StudyMode.QuestionsToAskOption.ChooseFromList && StudyMode.NumberOfQuestions > 0)
                 list = list.Take(StudyMode.NumberOfQuestions);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using CommonLibrary.Logger;
 using GroundSchool.Core;
@@ -119,6 +120,15 @@ namespace GroundSchool.Tests.Jobs
                 p.Call("StudyMode.QuestionToAskChanged 0", "updateAdvancedMode");
                 p.Call("StudyMode.Go", "quizView_Initialize");
                 Assert.Equal(3, SessionManager.Current.Questions.Length);
+                p.Call("QuizView_Menu", "menuView_Initialize");
+                p.ToTestOptions();
+                p.Call("StudyMode.QuestionToAskChanged 1", "updateAdvancedMode");
+                p.Send("StudyMode.MinimizeSimilarQuestionsChanged");
+                p.Call("StudyMode.Go", "quizView_Initialize");
+                // Of the 14 questions, 101 and 102 share a learning code, and 108 and 109.
+                var codes = SessionManager.Current.Questions.Select(q => string.Join(",", q.LearningCodes)).ToList();
+                Assert.Equal(12, codes.Distinct().Count());
+                Assert.Equal(12, codes.Count);
             }
         }
 
