@@ -29,7 +29,8 @@ namespace GroundSchool.Core
 
         public string GetFullPathInAssetsFolder(string fileName) => Path.Combine(AssetsFolder, fileName);
 
-        public bool IsAudioPurchased() => BillingService.IsPurchased("audio-" + GroupAbbreviation);
+        /// <summary>Whether the audio of the group (the current one when none is given) has been bought.</summary>
+        public bool IsAudioPurchased(string groupAbbreviation = null) => BillingService.IsPurchased("audio-" + (groupAbbreviation ?? GroupAbbreviation));
 
         public void ResetMemoization()
         {

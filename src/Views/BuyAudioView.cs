@@ -20,10 +20,11 @@ namespace GroundSchool.Views
         public void BuyAudioView_Loaded()
         {
             groupId = groupId ?? Setting.GroupId;
+            var group = Group.GetById(groupId.Value);
 
             DSCallConfig.SetMethod("buyAudioView_Initialize")
-                .AddParam("group", Group.GetById(groupId.Value).ToJson())
-                .AddParam("isAudioPurchased", ApplicationData.Instance.IsAudioPurchased())
+                .AddParam("group", group.ToJson())
+                .AddParam("isAudioPurchased", ApplicationData.Instance.IsAudioPurchased(group.Abbreviation))
                 .AddParam("ACCESS_AUDIO_MESSAGE", RalreviaHelper.TextConstants.ACCESS_AUDIO_MESSAGE)
                 .Run(this);
         }

@@ -88,12 +88,17 @@ namespace GroundSchool.Core.Print
             this.result = result;
         }
 
-        public string Render() => PrintFile.Write(directory, "Results", "Test Results",
-            $"<p>{QuizHtml.Encode(Test.GetById(result.TestId)?.FormattedNameAbbreviation)}, {result.Date:g}: score {result.Score}%</p>{result.HtmlDescription}" +
-            "<h2>Study areas</h2>" + PrintFile.Table(new[] { "Chapter", "Name", "Correct", "Total", "Percent" },
-                result.StudyAreas.Values.Select(a => new object[] { a.Code, a.Name, a.Correct, a.Total, a.Percent + "%" })) +
-            "<h2>Learning codes of missed questions</h2>" + PrintFile.Table(new[] { "Code", "Description", "Missed" },
-                result.FAALearningCodes.Values.Select(c => new object[] { c.Code, c.Description, c.Missed })));
+        /// <summary>The study areas are those ResultView shows: the chapters, or the ACS codes of a session by ACS codes.</summary>
+        public string Render()
+        {
+            var byChapters = SessionManager.Current.QuestionSelectionMode == QuestionSelectionMode.Chapters;
+            return PrintFile.Write(directory, "Results", "Test Results",
+                $"<p>{QuizHtml.Encode(Test.GetById(result.TestId)?.FormattedNameAbbreviation)}, {result.Date:g}: score {result.Score}%</p>{result.HtmlDescription}" +
+                "<h2>Study areas</h2>" + PrintFile.Table(new[] { byChapters ? "Chapter" : "ACS code", "Name", "Correct", "Total", "Percent" },
+                    (byChapters ? result.StudyAreas : result.AcsCodes).Values.Select(a => new object[] { a.Code, a.Name, a.Correct, a.Total, a.Percent + "%" })) +
+                "<h2>Learning codes of missed questions</h2>" + PrintFile.Table(new[] { "Code", "Description", "Missed" },
+                    result.FAALearningCodes.Values.Select(c => new object[] { c.Code, c.Description, c.Missed })));
+        }
     }
 
     static class PrintFile

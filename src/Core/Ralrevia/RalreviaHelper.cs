@@ -87,7 +87,7 @@ namespace GroundSchool.Core.Ralrevia
             public static string REDUCE_SIMILAR_QUESTIONS_TEXT { get; } = "Many questions differ only in their numbers or figures. With this option on, only one of each set of similar questions is asked, so you cover more topics in less time.";
             public static string REDUCE_SIMILAR_QUESTIONS_TITLE { get; } = "Reduce similar questions";
             public static string REPORT_TEST_RESULT { get; } = "Report this score to your study status in the cloud, where your instructor can see it?";
-            public static string RESET_PROGRESS_CONFIRMATION { get; } = "Reset your progress for this test? Your results and question stacks start over. This cannot be undone.";
+            public static string RESET_PROGRESS_CONFIRMATION { get; } = "Reset your progress? The saved results of every test of this group are deleted; your question stacks stay as they are. This cannot be undone.";
             public static string RESULTS_SUCCESSFULLY_UPLOADED { get; } = "Your score has been reported.";
             public static string RESULTS_UNKNOWN_ERROR { get; } = "Your score could not be reported. Please try again later.";
             public static string RETURN_TO_SELECTION_SCREEN { get; } = "Return to the selection screen";

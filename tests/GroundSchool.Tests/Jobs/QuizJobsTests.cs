@@ -95,7 +95,7 @@ namespace GroundSchool.Tests.Jobs
                 Assert.Contains("{\"Code\":\"PLT495\",\"Description\":\"Recall weather - thunderstorms and fog\",\"Missed\":2}", r);
                 Assert.Matches("progressResult=\\[\\{[^\\]]*\"Score\":7}]", r);
                 p.Call("ResultView_ProgressVariantChanged SINGLECHAPTER 1", "UpdateProgressChart.*\"Score\":20}]");
-                p.Call("ResultView_ResetProgress", @"\[dialog\].*Reset");
+                p.Call("ResultView_ResetProgress", @"\[dialog\].*The saved results of every test of this group are deleted; your question stacks stay");
                 p.Call("answer 0", @"UpdateProgressChart\(progressResult=\[]");
                 p.Call("ResultView_ReviewIncorrect", "RenderQuiz.*\"Number\":1,\"QuestionId\":102");
             }
@@ -146,12 +146,24 @@ namespace GroundSchool.Tests.Jobs
         [Fact]
         public void Print()
         {
-            using (var p = Quiz("StudyModeChanged 1", "ShuffleOptionChanged 1"))
+            using (var p = new RunningProgram())
             {
-                Results(p);
+                // A session by ACS codes, all of them: the same 14 questions.
+                p.WaitFor("messageView_Initialize.*#d0021b");
+                p.ToQuestionSelection();
+                p.Call("QuestionSelectionView_SelectionModeChanged 1", "UpdateStacks");
+                p.Call("QuestionSelectionView_AcsCodeChanged 1,2,3,4,5,6,7,8", "UpdateStacks.*\"1\":14,");
+                p.Call("QuestionSelectionView_Next", "testOptionsView_Initialize");
+                p.Call("StudyMode.StudyModeChanged 1", "updateAdvancedMode");
+                p.Call("StudyMode.ShuffleOptionChanged 1", "updateAdvancedMode");
+                p.Call("StudyMode.Go", "RenderQuiz");
+                Assert.Contains("studyAreas=[{\"Id\":1,\"Code\":\"PA.I.B.K1\"", Results(p));
                 p.Call("ResultView_Print", @"printView_Initialize.*selectedTab=2");
                 string Printed() => File.ReadAllText(Regex.Match(p.Call("PrintView_PrintToBrowser", @"\[open\] Browser"), "Browser (.+)").Groups[1].Value);
-                Assert.Contains("score 7%</p>", Printed());
+                var results = Printed();
+                Assert.Contains("score 7%</p>", results);
+                Assert.Contains("<th>ACS code</th>", results);
+                Assert.Contains("<td>PA.VII.B.K1</td><td>Aerodynamics of stalls</td><td>1</td><td>2</td>", results);
                 p.Send("PrintView_TabChanged 1");
                 p.Call("PrintView_PrintToBrowser", @"\[message\].*Select at least one figure");
                 p.Send("PrintView_FigureSelectionChanged 4");
@@ -228,6 +240,9 @@ namespace GroundSchool.Tests.Jobs
                 p.WaitFor("RenderQuiz.*\"Number\":2");
                 p.Call("QuizView_Menu", @"\[sound\] stop");
                 p.WaitFor(@"\[open\] MenuView");
+                p.Call("MenuView_ShowUpdateView", @"\[dialog\]");
+                p.Call("answer 0", "answer");
+                p.Call("GroupView_BuyAudioGroup 2", @"buyAudioView_Initialize\(group=\{""Id"":2,.*isAudioPurchased=false");
             }
         }
     }
