@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Billing;
 using Newtonsoft.Json;
 
 namespace GroundSchool.Core.DataModels
@@ -23,7 +22,7 @@ namespace GroundSchool.Core.DataModels
         /// <summary>Kept with the installed content: set after a completed update.</summary>
         public bool IsUpToDate { get => ContentInstaller.IsUpToDate(this); set => ContentInstaller.SetUpToDate(this, value); }
 
-        public bool HasAudioAccess => AudioFree || BillingService.IsPurchased("audio-" + Abbreviation);
+        public bool HasAudioAccess => AudioFree || ApplicationData.Instance.IsAudioPurchased(Abbreviation);
 
         [JsonIgnore]
         public string Folder => Path.Combine(ApplicationData.Instance.DataFolder, Abbreviation);
