@@ -96,6 +96,8 @@ namespace GroundSchool.Core.Ralrevia
             public static string SESSION_SUCCESSFULLY_SAVED { get; } = "Your session has been saved.";
             public static string SHOW_ANSWERS_HELP_TEXT { get; } = "Choose when Ground School shows whether your answer is correct, and its explanation: right after each answer, or only after you grade the test.";
             public static string SHOW_ANSWERS_HELP_TITLE { get; } = "Show answers";
+            public static string SHOW_EXPLANATION_HELP_TEXT { get; } = "Choose whether the explanation opens by itself as soon as the answer is shown: after every answer, only after an incorrect one, or only after a correct one.";
+            public static string SHOW_EXPLANATION_HELP_TITLE { get; } = "Show explanation";
             public static string SHUFFLE_ANSWERS_HELP_TEXT { get; } = "Ask the questions, and list their answers, in a random order, so that you learn the content and not the position of the correct answer.";
             public static string SHUFFLE_ANSWERS_HELP_TITLE { get; } = "Shuffle";
             public static string SIGNOFF_MODE_ENABLED_MESSAGE { get; } = "Signoff mode is on: take the 100-question simulated test. With a passing score you can print the instructor signoff.";

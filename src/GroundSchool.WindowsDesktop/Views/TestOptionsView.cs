@@ -196,8 +196,8 @@ namespace GroundSchool.Views
                     helpText = RalreviaHelper.TextConstants.SHOW_ANSWERS_HELP_TEXT;
                     break;
                 case "SHOWEXPLANATIONOPTION":
-                    helpTitle = RalreviaHelper.TextConstants.SHOW_ANSWERS_HELP_TITLE;
-                    helpText = RalreviaHelper.TextConstants.SHOW_ANSWERS_HELP_TEXT;
+                    helpTitle = RalreviaHelper.TextConstants.SHOW_EXPLANATION_HELP_TITLE;
+                    helpText = RalreviaHelper.TextConstants.SHOW_EXPLANATION_HELP_TEXT;
                     break;
                 case "SIMULATETTESTMODE":
                     helpTitle = RalreviaHelper.TextConstants.SIMULATED_TEST_MODE_HELP_TITLE;

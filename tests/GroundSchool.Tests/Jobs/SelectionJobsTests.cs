@@ -48,6 +48,9 @@ namespace GroundSchool.Tests.Jobs
                 p.WaitFor(@"^\[dialog\] Update complete!");
                 Assert.True(File.Exists(Path.Combine(Group.GetById(2).FilesFolder, "fig81.png")));
                 p.Call("answer 0", "answer");
+                // A group id that is not found is passed over.
+                p.Call("GroupView_MultipleUpdateOrInstallGroup 99,2", @"^\[dialog\] Up to date!");
+                p.Call("answer 0", "answer");
                 // Cancel as soon as the task reports its start (from that report: the task cannot finish first).
                 Action<string> cancel = line =>
                 {

@@ -44,7 +44,7 @@ namespace GroundSchool.Views
                     DSCallConfig.SetMethod("loadSessionView_UpdateCloudSessionList")
                         .AddParam("cloudSessions", sessions.ToJson())
                         .Run(this);
-                });
+                }).OnFailure(message => ShowMessage("Ground School", message, "Close"));
             }
             else
             {
@@ -155,7 +155,13 @@ namespace GroundSchool.Views
         {
             ShowProgressDialog("Please wait...");
 
-            ChangeGroup(groupId);
+            var result = ChangeGroup(groupId);
+            if (result.IsFailure)
+            {
+                ShowMessage("Ground School", result.Error, "Close");
+                HideProgressDialog();
+                return;
+            }
 
             var copyToCloudResult = await sessionService.CopyToCloudAsync(sessionId);
             copyToCloudResult.OnFailure(message => ShowMessage("Ground School", message, "Close"));

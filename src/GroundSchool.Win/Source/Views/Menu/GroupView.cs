@@ -161,14 +161,14 @@ namespace GroundSchool.Views
                         showUpdateCompleteMessage = groupId == groupsIds.Last();
                         updateTask.Start();               
                     }
-                    UpdateGroupStatus(currentGroup, ++i, groupsIds.Length);
+                    i++;
                 }
             });
         }
 
         private void UpdateGroupStatus(Group group, int currentGroup, int countGroups)
         {
-            if (updateTask != null && updateTask.IsCancelled)
+            if (group == null || (updateTask != null && updateTask.IsCancelled))
                 return;
 
             string groupAction = group.IsInstalled ? "Updating" : "Installing";
