@@ -117,6 +117,21 @@ namespace GroundSchool.Tests.Jobs
                 GSWindow.Instance.TerminateApplication();
             }
             thread.Join(TimeSpan.FromSeconds(10));
+            // The program's work still under way (server replies, sounds) ends before the next test points the data folder
+            // elsewhere: wait until nothing but a quiz's timer has been logged for half a second (at most ten seconds).
+            lock (lines)
+            {
+                var until = DateTime.UtcNow.AddSeconds(10);
+                var quiet = DateTime.UtcNow.AddMilliseconds(500);
+                for (var seen = lines.Count; DateTime.UtcNow < quiet && DateTime.UtcNow < until; seen = lines.Count)
+                {
+                    Monitor.Wait(lines, 100);
+                    if (lines.Skip(seen).Any(l => !l.Contains("quizView_UpdateTimeLabel")))
+                    {
+                        quiet = DateTime.UtcNow.AddMilliseconds(500);
+                    }
+                }
+            }
             DSLog.LineWritten -= Add;
             server.Dispose();
         }
