@@ -145,10 +145,10 @@ namespace GroundSchool.Core
             timer = null;
         }
 
-        /// <summary>Counts a second, unless the session has started another quiz since.</summary>
+        /// <summary>Counts a second, unless the session has started another quiz since or is no longer the current one (the quiz was left).</summary>
         void Tick()
         {
-            if (session.Quizzes != states)
+            if (session.Quizzes != states || SessionManager.Current != session)
             {
                 StopTimer();
                 return;

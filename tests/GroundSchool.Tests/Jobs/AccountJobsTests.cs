@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -115,6 +116,7 @@ namespace GroundSchool.Tests.Jobs
                 p.Call("UserCredentialsView_Save a@b.example wrong", @"\[message\].*Wrong email or password");
                 Assert.False(StudyStatus.IsCredentialsAvailable);
                 p.Call("UserCredentialsView_Save a@b.example pass1", @"\[close\] UserCredentialsView");
+                Assert.DoesNotContain("pass1", File.ReadAllText(Path.Combine(p.DataFolder, "ApplicationData.db")));
                 Assert.Equal(new[] { 103 }, Favorite.GetQuestionList().Select(q => q.Id));
                 Assert.True(UserSetting.IsCloudLoggedIn);
                 ChangeGroup(p, 2);

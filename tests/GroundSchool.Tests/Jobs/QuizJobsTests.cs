@@ -1,5 +1,6 @@
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading;
 using GroundSchool.Core;
 using GroundSchool.Core.DataModels.UserDatabase;
 using Xunit;
@@ -59,6 +60,13 @@ namespace GroundSchool.Tests.Jobs
                 p.Call("QuizView_IncreaseQuizFontSize", @"UpdateQuizFontSize\(fontSize=15");
                 p.Call("QuizView_ScreenModeChanged 1", @"UpdateQuizListMode\(mode=1");
                 p.Call("QuizView_ScreenModeChanged 2", @"\[message\].*not available in demo");
+                // Leaving the quiz ungraded stops its timer.
+                var session = SessionManager.Current;
+                p.Call("MenuView_LogOut", "menuView_Initialize");
+                Thread.Sleep(1200);
+                var seconds = session.ElapsedSeconds;
+                Thread.Sleep(1200);
+                Assert.Equal(seconds, session.ElapsedSeconds);
             }
         }
 

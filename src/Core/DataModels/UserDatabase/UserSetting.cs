@@ -1,6 +1,8 @@
 using System;
 using System.Globalization;
 using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using System.Text;
 
 namespace GroundSchool.Core.DataModels.UserDatabase
 {
@@ -17,7 +19,23 @@ namespace GroundSchool.Core.DataModels.UserDatabase
 
         public static string Email { get => Get("", DataManager.AppDb); set => Set(value, DataManager.AppDb); }
 
-        public static string Password { get => Get("", DataManager.AppDb); set => Set(value, DataManager.AppDb); }
+        /// <summary>Kept encrypted for the current Windows user (DPAPI); a password stored before in plain text is read as it is.</summary>
+        public static string Password
+        {
+            get
+            {
+                var value = Get("", DataManager.AppDb);
+                try
+                {
+                    return value == "" ? value : Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(value), null, DataProtectionScope.CurrentUser));
+                }
+                catch (Exception e) when (e is FormatException || e is CryptographicException)
+                {
+                    return value;
+                }
+            }
+            set => Set(string.IsNullOrEmpty(value) ? value : Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(value), null, DataProtectionScope.CurrentUser)), DataManager.AppDb);
+        }
 
         public static bool IsCloudLoggedIn { get => Get(false, DataManager.AppDb); set => Set(value, DataManager.AppDb); }
 
