@@ -166,7 +166,7 @@ namespace GroundSchool.Views
             });
         }
 
-        private void UpdateGroupStatus(Group group, int currentGroup, int countGroups)
+        private void UpdateGroupStatus(Group group, int groupNumber, int countGroups)
         {
             if (group == null || (updateTask != null && updateTask.IsCancelled))
                 return;
@@ -174,8 +174,8 @@ namespace GroundSchool.Views
             string groupAction = group.IsInstalled ? "Updating" : "Installing";
 
             DSCallConfig.SetMethod("groupView_UpdateGroupStatus")
-               .AddParam("message", $"{groupAction} {group.Name} group {currentGroup} of {countGroups}")
-               .AddParam("currentGroup", currentGroup)
+               .AddParam("message", $"{groupAction} {group.Name} group {groupNumber} of {countGroups}")
+               .AddParam("currentGroup", groupNumber)
                .AddParam("countGroup", countGroups)
                .Run(this);
         }

@@ -15,9 +15,9 @@ namespace GroundSchool.Views
 
         public Action ViewUpdater { get; set; }
 
-        public InnerWebView(IDSWindowController wc, string pGatewayView) : base(wc)
+        public InnerWebView(IDSWindowController wc, string gatewayUrl) : base(wc)
         {
-            gatewayUrl = pGatewayView;
+            this.gatewayUrl = gatewayUrl;
             accountService = TinyIoCContainer.Current.Resolve<IAccountService>();
             syncCloudService = TinyIoCContainer.Current.Resolve<ISyncCloudService>();
         }

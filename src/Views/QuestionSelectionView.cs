@@ -22,7 +22,7 @@ namespace GroundSchool.Views
     public class QuestionSelectionView : DSView, IStacksUpdatedReceiver, IViewUpdateReceiver
     {
         readonly ISiteLicenseService siteLicenseService;
-        static readonly object _object = new object();
+        static readonly object updateLock = new object();
 
         public QuestionSelectionView(IDSWindowController viewManager) : base(viewManager)
         {
@@ -76,7 +76,7 @@ namespace GroundSchool.Views
         {
             DSThread.RunInBackground(() =>
             {
-                lock (_object)
+                lock (updateLock)
                 {
                     if (!IsVisible)
                         return;
@@ -94,7 +94,7 @@ namespace GroundSchool.Views
         {
             DSThread.RunInBackground(() =>
             {
-                lock (_object)
+                lock (updateLock)
                 {
                     if (!IsVisible)
                         return;
@@ -110,7 +110,7 @@ namespace GroundSchool.Views
         {
             DSThread.RunInBackground(() =>
             {
-                lock (_object)
+                lock (updateLock)
                 {
                     if (!IsVisible)
                         return;
@@ -204,8 +204,8 @@ namespace GroundSchool.Views
 
         public void QuestionSelectionView_AcsCodeChanged(object[] acsIds)
         {
-            var longs = acsIds.Select(x => Convert.ToInt32(x)).ToList();
-            SessionManager.Current.AcsCodeIds = longs;
+            var acsCodeIds = acsIds.Select(x => Convert.ToInt32(x)).ToList();
+            SessionManager.Current.AcsCodeIds = acsCodeIds;
             UpdateStacks();
         }
 
@@ -226,7 +226,7 @@ namespace GroundSchool.Views
 
             DSThread.RunInBackground(() =>
             {
-                lock (_object)
+                lock (updateLock)
                 {
                     if (!IsVisible)
                         return;
