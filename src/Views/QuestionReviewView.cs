@@ -49,8 +49,7 @@ namespace GroundSchool.Views
 
     public void QuestionReviewView_InscreaseFontSize()
     {
-      var currentSize = UserSetting.ReviewFontSize;
-      var newSize = ++currentSize;
+      var newSize = UserSetting.ReviewFontSize + 1;
       UserSetting.ReviewFontSize = newSize;
 
       UpdateFontSize(newSize);
@@ -58,10 +57,9 @@ namespace GroundSchool.Views
 
     public void QuestionReviewView_DecreaseFontSize()
     {
-      var currentSize = UserSetting.ReviewFontSize;
-      if (currentSize > 8)
+      if (UserSetting.ReviewFontSize > 8)
       {
-        var newSize = --currentSize;
+        var newSize = UserSetting.ReviewFontSize - 1;
         UserSetting.ReviewFontSize = newSize;
         
         UpdateFontSize(newSize);

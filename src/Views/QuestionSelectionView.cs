@@ -290,7 +290,7 @@ namespace GroundSchool.Views
                 case ImageReferOption.AsOption:
                 case ImageReferOption.ForQuestion:
                 {
-                    SessionManager.Current.ImageReferVariant = (ImageReferOption) value;
+                    SessionManager.Current.ImageReferVariant = referOption;
                     SessionManager.Current.OnlyImageRelatedQuestions = true;
                     break;
                 }

@@ -59,13 +59,12 @@ namespace GroundSchool.Views
                 quizAdapter.TimeChanged += QuizAdapter_TimeChanged;
                 quizRenderer = new HtmlQuizRenderer(session);
 
-                var showTimerVal = UserSetting.ShowTimer;
                 DSCallConfig.SetMethod("quizView_Initialize")
                     .AddParam("session", SessionManager.Current.ToJson())
                     .AddParam("viewConfiguration", GetViewConfigurationJson())
                     .AddParam("quizList", quizAdapter.GetQuizListJson())
                     .AddParam("figuresList", ReferenceImagesCollection.Instance.ToJson())
-                    .AddParam("showTimer", showTimerVal)
+                    .AddParam("showTimer", UserSetting.ShowTimer)
                     .AddParam("quizScreenMode", EnsureQuizScreenMode())
                     .AddParam("isSiteLicense", UnlockManager.Instance.IsSiteLicense)
                     .AddParam("isSiteLicenseLoggedIn", siteLicenseService.IsLoggedIn)
@@ -330,7 +329,7 @@ namespace GroundSchool.Views
                                     DisplayNextQuiz();
                                 }
                             }
-                        }.ShowModal((int) UserSetting.ReviewWindowWidth, (int) UserSetting.ReviewWindowHeight);   
+                        }.ShowModal(UserSetting.ReviewWindowWidth, UserSetting.ReviewWindowHeight);   
                     }
                     else
                     {
@@ -406,7 +405,7 @@ namespace GroundSchool.Views
             var previousQuiz = quizAdapter.GetPreviousQuiz();
             if (previousQuiz != null)
             {
-                new QuestionReviewView(GSWindow.ViewManager) { Quiz = previousQuiz }.ShowModal((int)UserSetting.ReviewWindowWidth, (int)UserSetting.ReviewWindowHeight);
+                new QuestionReviewView(GSWindow.ViewManager) { Quiz = previousQuiz }.ShowModal(UserSetting.ReviewWindowWidth, UserSetting.ReviewWindowHeight);
             }
         }
 
