@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using System.Windows.Forms;
 using DSWebAppFramework.Common;
 using DSWebAppFramework.Win;
 using GroundSchool.Core;
@@ -170,15 +171,15 @@ namespace GroundSchool.Views
 
     public override void KeyDown(int keyCode)
     {
-      switch (keyCode)
+      switch ((Keys)keyCode)
       {
-        case 32: // Space
+        case Keys.Space:
           QuestionReviewView_Close();
           break;
-        case 37: // Arrow left
+        case Keys.Left:
           QuestionReviewView_ReturnToPrevQuiz();
           break;
-        case 39: // Arrow right
+        case Keys.Right:
           QuestionReviewView_Close();
           break;
       }

@@ -173,7 +173,7 @@ namespace GroundSchool.Views
                     QuestionSelectionView_SelectAllChapters();
                 }
 
-                SessionManager.Current.EnabledStacks = Enumerable.Range(1, 5).ToList();
+                SessionManager.Current.EnabledStacks = Stack.Numbers.ToList();
                 QuestionSelectionView_Next();
             }
         }
@@ -217,7 +217,7 @@ namespace GroundSchool.Views
 
         public void QuestionSelectionView_ResetAllFilters()
         {
-            SessionManager.Current.EnabledStacks = Enumerable.Range(1, 5).ToList();
+            SessionManager.Current.EnabledStacks = Stack.Numbers.ToList();
             SessionManager.Current.AcsCodeIds.Clear();
             SessionManager.Current.OnlyImageRelatedQuestions = false;
             SessionManager.Current.ImageReferVariant = ImageReferOption.All;

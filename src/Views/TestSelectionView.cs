@@ -187,7 +187,7 @@ namespace GroundSchool.Views
         {
             if (variant == 0)
             {
-                TestSelectionView_CheckForUpdateOrInstallGroup(0);
+                TestSelectionView_CheckForUpdateOrInstallGroup((int)UpdateType.Install);
             }
         }
 
