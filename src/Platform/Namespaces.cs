@@ -1,2 +1,2 @@
-// A namespace the first-commit files import that holds nothing they call.
+// The maker's utility library's namespace that ResultView imports; nothing in it is called.
 namespace CommonLibrary.Runtime { }

@@ -229,7 +229,7 @@ namespace GroundSchool.Views
         {
             GSWindow.Instance.InvokeOnMainThread(() =>
             {
-                if (!IsVisible) return; // left (Menu, Exit) while the audio before ended
+                if (!IsVisible) return; // the quiz was left (Menu, Exit) before the previous audio ended
                 if (!studyMode.LearningByListening) return;
                 if (!ApplicationData.Instance.IsAudioPurchased()) return;
                 var audioPath = Audio.PathForId(quiz.Question.Id);
